@@ -9,6 +9,8 @@ namespace VelleRo.Web.Demos
         static void Main(string[] args)
         {
             var config = new HttpSelfHostConfiguration("http://localhost:8080");
+            // Mono's self-host stalls on chunked bodies while too many receives are pending.
+            config.MaxConcurrentRequests = 8;
 
             config.Routes.MapHttpRoute(
                "Default API", "api/{controller}/{id}",

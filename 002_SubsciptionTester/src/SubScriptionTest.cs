@@ -20,19 +20,19 @@ namespace SubsciptionTester
             VelleRo.Web.Demos.Model.Message newMessage = null;
 
             VelleRo.Web.Demos.Model.Subscriber subscriber = new VelleRo.Web.Demos.Model.Subscriber();
-            subscriber.Ip = "192.168.1.104";
+            subscriber.Ip = System.Configuration.ConfigurationManager.AppSettings["SubscriberIp"];
             subscriber.Port = 13000;
             subscriber.Username = "W5200";
             AddSubscriber(subscriber);
 
             VelleRo.Web.Demos.Model.Subscriber subscriber2 = new VelleRo.Web.Demos.Model.Subscriber();
-            subscriber2.Ip = "192.168.1.104";
+            subscriber2.Ip = System.Configuration.ConfigurationManager.AppSettings["SubscriberIp"];
             subscriber2.Port = 13001;
             subscriber2.Username = "spinneret";
             AddSubscriber(subscriber2);
 
             VelleRo.Web.Demos.Model.Subscriber subscriber3 = new VelleRo.Web.Demos.Model.Subscriber();
-            subscriber3.Ip = "192.168.1.104";
+            subscriber3.Ip = System.Configuration.ConfigurationManager.AppSettings["SubscriberIp"];
             subscriber3.Port = 13000;
             subscriber3.Username = "W5200";
             AddSubscriber(subscriber3);
@@ -52,6 +52,7 @@ namespace SubsciptionTester
                 newMessage.To = "W5200";
                 newMessage.Content = "Hi W5200 from Spinneret.";
                 AddMessage(newMessage);
+                ListAllMessages();
             }   
         }
 
