@@ -24,7 +24,6 @@ namespace DeviceStandIn
                     {
                         Console.WriteLine(reader.ReadToEnd().TrimEnd());
                     }
-                    context.Response.StatusCode = 200;
                     context.Response.Close();
                 }
             }) { IsBackground = true }.Start();
