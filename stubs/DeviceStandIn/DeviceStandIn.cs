@@ -28,7 +28,6 @@ namespace DeviceStandIn
                 }
             }) { IsBackground = true }.Start();
             Console.ReadLine();
-            listener.Stop();
         }
     }
 }
