@@ -17,7 +17,7 @@ namespace VelleRo.Web.Demos.Tests
         {
             return Process.Start(new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe))
             {
-                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
             });
         }
 
@@ -27,7 +27,9 @@ namespace VelleRo.Web.Demos.Tests
             try
             {
                 Assert.Equal("Spin Message Service started on http://localhost:8080/", service.StandardOutput.ReadLine());
-                Assert.Equal("Press Enter to quit.", service.StandardOutput.ReadLine());
+                string started = service.StandardOutput.ReadLine();
+                if (started == null) Assert.Fail(service.StandardError.ReadToEnd());
+                Assert.Equal("Press Enter to quit.", started);
                 using (var client = new HttpClient { BaseAddress = new Uri("http://localhost:8080") })
                 {
                     job(client);
