@@ -28,7 +28,13 @@ namespace VelleRo.Web.Demos.Tests
             {
                 Assert.Equal("Spin Message Service started on http://localhost:8080/", service.StandardOutput.ReadLine());
                 string started = service.StandardOutput.ReadLine();
-                if (started == null) Assert.Fail(service.StandardError.ReadToEnd());
+                if (started == null)
+                {
+                    // Mono's self-host now and then fails its open with this race: start the service again.
+                    Assert.Contains("HttpSelfHostServer.BeginAcceptChannel", service.StandardError.ReadToEnd());
+                    WithService(job);
+                    return;
+                }
                 Assert.Equal("Press Enter to quit.", started);
                 using (var client = new HttpClient { BaseAddress = new Uri("http://localhost:8080") })
                 {
