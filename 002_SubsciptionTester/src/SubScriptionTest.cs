@@ -60,7 +60,7 @@ namespace SubsciptionTester
         {
             try
             {
-                HttpResponseMessage response = client.PostAsXmlAsync<VelleRo.Web.Demos.Model.Message>("api/Messages", item).Result;
+                HttpResponseMessage response = client.PostAsXmlAsync<VelleRo.Web.Demos.Model.Message>("api/Messages", item).GetAwaiter().GetResult();
                 response.EnsureSuccessStatusCode();
 
                 Console.WriteLine("Status: {0}\nLocation: {1}", response.StatusCode, response.Headers.Location);
@@ -73,28 +73,34 @@ namespace SubsciptionTester
 
         static void ListAllMessages()
         {
-            HttpResponseMessage response = client.GetAsync("api/Messages").Result;  // Blocking call!
-            response.EnsureSuccessStatusCode();
-
-            // Parse the response body. Blocking!
-            var messages = response.Content.ReadAsAsync<IEnumerable<VelleRo.Web.Demos.Model.Message>>().Result;
-
-            Console.WriteLine("Message List");
-            foreach (var m in messages)
+            try
             {
-                Console.WriteLine("{0} {1} {2} ({3})", m.Id, m.From, m.To, m.Content);
+                HttpResponseMessage response = client.GetAsync("api/Messages").GetAwaiter().GetResult();  // Blocking call!
+                response.EnsureSuccessStatusCode();
+
+                // Parse the response body. Blocking!
+                var messages = response.Content.ReadAsAsync<IEnumerable<VelleRo.Web.Demos.Model.Message>>().Result;
+
+                Console.WriteLine("Message List");
+                foreach (var m in messages)
+                {
+                    Console.WriteLine("{0} {1} {2} ({3})", m.Id, m.From, m.To, m.Content);
+                }
+
+                if (messages.Count() == 0)
+                    Console.WriteLine("Message buffer is empty");
             }
-
-            if (messages.Count() == 0)
-                Console.WriteLine("Message buffer is empty");
-
+            catch (HttpRequestException e)
+            {
+                Console.WriteLine(e.Message);
+            }
         }
 
         static void AddMessage(VelleRo.Web.Demos.Model.Message item)
         {
             try
             {
-                HttpResponseMessage response = client.PostAsXmlAsync<VelleRo.Web.Demos.Model.Message>("api/Messages", item).Result;
+                HttpResponseMessage response = client.PostAsXmlAsync<VelleRo.Web.Demos.Model.Message>("api/Messages", item).GetAwaiter().GetResult();
                 response.EnsureSuccessStatusCode();
 
                 Console.WriteLine("Status: {0}\nLocation: {1}", response.StatusCode, response.Headers.Location);
@@ -108,25 +114,31 @@ namespace SubsciptionTester
 
         static void ListAllSubscribers()
         {
-            HttpResponseMessage response = client.GetAsync("api/Subscribers").Result;  // Blocking call!
-            response.EnsureSuccessStatusCode();
-
-            // Parse the response body. Blocking!
-            var subscribers = response.Content.ReadAsAsync<IEnumerable<VelleRo.Web.Demos.Model.Subscriber>>().Result;
-
-            Console.WriteLine("Subscriber List");
-            foreach (var s in subscribers)
+            try
             {
-                Console.WriteLine("{0} {1} {2} ({3})", s.Id, s.Username, s.Ip, s.Port);
-            }
+                HttpResponseMessage response = client.GetAsync("api/Subscribers").GetAwaiter().GetResult();  // Blocking call!
+                response.EnsureSuccessStatusCode();
 
+                // Parse the response body. Blocking!
+                var subscribers = response.Content.ReadAsAsync<IEnumerable<VelleRo.Web.Demos.Model.Subscriber>>().Result;
+
+                Console.WriteLine("Subscriber List");
+                foreach (var s in subscribers)
+                {
+                    Console.WriteLine("{0} {1} {2} ({3})", s.Id, s.Username, s.Ip, s.Port);
+                }
+            }
+            catch (HttpRequestException e)
+            {
+                Console.WriteLine(e.Message);
+            }
         }
 
         static void AddSubscriber(VelleRo.Web.Demos.Model.Subscriber item)
         {
             try
             {
-                HttpResponseMessage response = client.PostAsXmlAsync<VelleRo.Web.Demos.Model.Subscriber>("api/Subscribers", item).Result;
+                HttpResponseMessage response = client.PostAsXmlAsync<VelleRo.Web.Demos.Model.Subscriber>("api/Subscribers", item).GetAwaiter().GetResult();
                 response.EnsureSuccessStatusCode();
 
                 Console.WriteLine("Status: {0}\nLocation: {1}", response.StatusCode, response.Headers.Location);

@@ -122,6 +122,13 @@ namespace VelleRo.Web.Demos.Tests
         [Fact]
         public void TesterRegistersListsAndSendsTheDefaultMessage()
         {
+            // Without the service, the tester prints each failure and goes on until Q.
+            Process alone = Run("SubsciptionTester.exe");
+            alone.StandardInput.Write("\nQ\n");
+            alone.StandardOutput.ReadToEnd();
+            Assert.True(alone.WaitForExit(10000));
+            Assert.Equal(0, alone.ExitCode);
+
             WithService(client =>
             {
                 using (var listener = new HttpListener())
