@@ -28,8 +28,11 @@ namespace VelleRo.Web.Demos.Model
             {
                 throw new ArgumentNullException("subscriber item");
             }
-            item.Id = identity++;
-            messages.Add(item);
+            lock (messages)
+            {
+                item.Id = identity++;
+                messages.Add(item);
+            }
             Send(item);
             return item;
         }
@@ -96,6 +99,7 @@ namespace VelleRo.Web.Demos.Model
             catch (Exception ex)
             {  
                 responseDescription = ex.Message;
+                (ex as WebException)?.Response?.Close();
             }
             return responseDescription;
         }

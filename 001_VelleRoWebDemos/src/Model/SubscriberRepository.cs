@@ -29,13 +29,16 @@ namespace VelleRo.Web.Demos.Model
             {
                 throw new ArgumentNullException("subscriber item");
             }
-            if (Find(item.Username) == null)
+            lock (subscribers)
             {
-                item.Id = identity++;
-                subscribers.Add(item);
-                return item;
-            } else {
-                return item;
+                if (Find(item.Username) == null)
+                {
+                    item.Id = identity++;
+                    subscribers.Add(item);
+                    return item;
+                } else {
+                    return Find(item.Username);
+                }
             }
            
         }
